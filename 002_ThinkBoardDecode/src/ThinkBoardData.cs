@@ -21,6 +21,8 @@ namespace ThinkBoard.Decode
         public static int TB_INFO_FOCUS_MAX_STROKE_POINT = 100;
         /// <summary>デフォルトのペンの太さ</summary>
         public static float TB_INFO_DEFAULT_PEN_WIDTH = 0.1f;
+        /// <summary>手書きコードの最小値</summary>
+        public static int PMD_MIN = -1030;
 
         #endregion
 
