@@ -1012,7 +1012,7 @@ namespace ThinkBoard.Decode
                     if ((dw_scope.type & 0xFF) != 0x00 && (dwact_current.type & 0xFF) != (dw_scope.type & 0xFF))
                     {
                         // Shapes are drawn from the anchor to dwact_prev, the last record of the
-                        // finished run. The circle instead uses the current record.
+                        // finished run.
                         switch (dw_scope.type & 0xFF)
                         {
                             case 0x03:
@@ -1034,7 +1034,7 @@ namespace ThinkBoard.Decode
                                 DrawingRectangle(ctx, dw_scope, dwact_prev);
                                 break;
                             case 0x0A:
-                                DrawingCircle(ctx, dw_scope, dwact_current);
+                                DrawingCircle(ctx, dw_scope, dwact_prev);
                                 break;
 
                         }
@@ -1069,10 +1069,15 @@ namespace ThinkBoard.Decode
         /// <param name="auximg">補助線領域</param>
         public void DrawingAuxLines(TBDraw dwcode, RenderTargetBitmap auximg)
         {
-            // When no shape is open there is nothing to preview. This method never clears auximg,
-            // so an earlier preview stays unless the caller clears it. It runs after
-            // DrawingActLines, so a shape closed within this slice is already reset and is not
-            // previewed.
+            // The previous preview is cleared first, so each preview replaces the last. When no
+            // shape is open there is nothing to preview. It runs after DrawingActLines, so a shape
+            // closed within this slice is already reset, and its preview is taken away here.
+            if (auxmode)
+            {
+                auximg.Clear();
+                auxmode = false;
+            }
+
             if (dw_scope.Equals(new TBDrawEx()))
                 return;
 
