@@ -81,6 +81,7 @@ namespace GetDPI
             StreamWriter sw = new StreamWriter(fileName, false, Encoding.GetEncoding("shift_jis"));
             sw.Write(g.DpiX);
             sw.Close();
+            g.Dispose();
         }
 
     }
