@@ -550,7 +550,7 @@ namespace ThinkBoard.Decode
 
             // The pixels and the format are kept unchanged, and only the dpi becomes 96. The
             // palette is passed along for indexed formats.
-            return BitmapSource.Create(width, height, 96, 96, bkbmp.Format, bkbmp.Palette, pixels, stride);
+            return BitmapSource.Create(width, height, DEF_DPI, DEF_DPI, bkbmp.Format, bkbmp.Palette, pixels, stride);
         }
 
         /// <summary>
@@ -668,34 +668,34 @@ namespace ThinkBoard.Decode
         {
             // Unknown colour bits leave -1, which moves the viewbox one pixel above the sprite
             // sheet.
-            int x = -1;
+            int y = -1;
 
             switch (dwtype & 0xF00)
             {
                 case 0x100:
-                    x = 64;
+                    y = 64;
                     break;
                 case 0x200:
-                    x = 0;
+                    y = 0;
                     break;
                 case 0x300:
-                    x = 32;
+                    y = 32;
                     break;
                 case 0x400:
-                    x = 96;
+                    y = 96;
                     break;
                 case 0x500:
-                    x = 160;
+                    y = 160;
                     break;
                 case 0x600:
-                    x = 128;
+                    y = 128;
                     break;
                 case 0x700:
-                    x = 192;
+                    y = 192;
                     break;
             }
 
-            return x;
+            return y;
         }
 
         /// <summary>
